@@ -30,7 +30,8 @@ namespace PririVio
     public enum TargetType
     {
         SQLServer = 0,
-        Spreadsheet = 1
+        Spreadsheet = 1,
+        LocalStorage_SQLite = 2
     }
 
     public enum LoadMethod

@@ -1,7 +1,4 @@
-using nucs.JsonSettings.Autosave;
 using nucs.JsonSettings;
-using nucs.JsonSettings.Converters;
-using nucs.JsonSettings.Modulation;
 using System.Collections.Generic;
 using System;
 using System.Data.SqlClient;

@@ -1,8 +1,5 @@
 using System.ComponentModel;
 using nucs.JsonSettings;
-using nucs.JsonSettings.Autosave;
-using nucs.JsonSettings.Converters;
-using nucs.JsonSettings.Modulation;
 
 namespace PririVio
 {
