@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace PririVio
 {
@@ -15,16 +14,7 @@ namespace PririVio
         /// <summary>
         /// The folder of PririVio.dll, where the plugins lie.
         /// </summary>
-        public static string AssemblyDirectory
-        {
-            get
-            {
-                string codeBase = Assembly.GetExecutingAssembly().CodeBase;
-                UriBuilder uri = new UriBuilder(codeBase);
-                string path = Uri.UnescapeDataString(uri.Path);
-                return Path.GetDirectoryName(path);
-            }
-        }
+        public static string AssemblyDirectory => Path.GetDirectoryName(new Uri(typeof(StaticHelpers).Assembly.CodeBase).LocalPath);
 
         public static void CreateDataDirectoryIfNotExists(string Folder)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace FortnoxPlugin
 {
@@ -9,15 +8,6 @@ namespace FortnoxPlugin
         /// <summary>
         /// The folder of FortnoxPlugin.dll, where FortnoxPlugin.json lies.
         /// </summary>
-        public static string AssemblyDirectory
-        {
-            get
-            {
-                string codeBase = Assembly.GetExecutingAssembly().CodeBase;
-                UriBuilder uri = new UriBuilder(codeBase);
-                string path = Uri.UnescapeDataString(uri.Path);
-                return Path.GetDirectoryName(path);
-            }
-        }
+        public static string AssemblyDirectory => Path.GetDirectoryName(new Uri(typeof(PluginHelpers).Assembly.CodeBase).LocalPath);
     }
 }
