@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -8,8 +9,9 @@ namespace FortnoxPlugin
     /// <summary>
     /// Reads a JSON array of objects into a DataTable, one column per property in the order the
     /// properties first appear, so a property that only later objects have adds its column then.
-    /// A column is typed from the first value it gets (null gives string); null is stored as
-    /// DBNull, and a nested array or object as its JSON text.
+    /// A column is typed from the first value it gets (null gives string, and every number gives
+    /// decimal, so that whole and fractional numbers share a column); null is stored as DBNull,
+    /// and a nested array or object as its JSON text.
     /// </summary>
     public class CustomDataTableConverter : JsonConverter
     {
@@ -52,6 +54,11 @@ namespace FortnoxPlugin
                     {
                         value = reader.Value ?? DBNull.Value;
                         valueType = reader.ValueType ?? typeof(string);
+                    }
+                    if (reader.TokenType == JsonToken.Integer || reader.TokenType == JsonToken.Float)
+                    {
+                        value = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                        valueType = typeof(decimal);
                     }
                     if (!dataTable.Columns.Contains(columnName))
                     {
