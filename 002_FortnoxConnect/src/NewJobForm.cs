@@ -147,7 +147,7 @@ namespace FortnoxConnect
         {
             var key_to_use = APIKEY;
             var client = new RestClient();
-            client.BaseUrl = new System.Uri("https://api.fortnox.se/3/");
+            client.BaseUrl = new System.Uri(Properties.Settings.Default.FortnoxApiUrl);
 
             var request = new RestRequest("accounts/", Method.GET);
 

@@ -12,5 +12,14 @@ namespace FortnoxConnect.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.fortnox.se/3/")]
+        public string FortnoxApiUrl {
+            get {
+                return ((string)(this["FortnoxApiUrl"]));
+            }
+        }
     }
 }
