@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using RestSharp;
 
@@ -10,7 +11,7 @@ namespace SubscriptionClient
 
         public ValrotraRestClient()
         {
-            restClient = new RestClient("http://subscriptionservice.example/api/");            
+            restClient = new RestClient(ConfigurationManager.AppSettings["SubscriptionServiceUrl"] ?? "http://subscriptionservice.example/api/");            
         }
 
         public string Execute(RestRequest RestRequest)
