@@ -99,14 +99,12 @@ namespace FortnoxApi
                     return Error("Invalid authorization code: " + code);
                 }
                 string token = Guid.NewGuid().ToString();
-                lock (issuedTokens) { issuedTokens.Add(token); }
+                issuedTokens.Add(token);
                 return new JObject(new JProperty("Authorization", new JObject(new JProperty("AccessToken", token))));
             }
 
             string accessToken = request.Headers["Access-Token"] ?? "";
-            bool known;
-            lock (issuedTokens) { known = issuedTokens.Contains(accessToken); }
-            if (!known && !data["AccessTokens"].Values<string>().Contains(accessToken))
+            if (!issuedTokens.Contains(accessToken) && !data["AccessTokens"].Values<string>().Contains(accessToken))
             {
                 status = 401;
                 return Error("Invalid access token");

@@ -78,7 +78,7 @@ namespace SubscriptionService
             {
                 string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
                 LogMessage message = JsonConvert.DeserializeObject<LogMessage>(body);
-                lock (listener) { File.AppendAllText(logFile, JsonConvert.SerializeObject(message) + Environment.NewLine); }
+                File.AppendAllText(logFile, JsonConvert.SerializeObject(message) + Environment.NewLine);
                 answer = "Log message recorded";
             }
             else
