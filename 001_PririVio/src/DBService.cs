@@ -64,7 +64,7 @@ namespace PririVio
             }
             catch(Exception ex)
             {
-                // On this path the connection is returned without being closed.
+                SQLCon.Close();
                 return new DateTime(2001, 1, 1);
             }
 
@@ -89,9 +89,8 @@ namespace PririVio
                 if(DataTable.Rows.Count==0)
                 {
                     LogService.WriteToDebugLog("DBService LoadDataToDatabase: "+ DataTable.TableName + " do not contain any data / new data.");
-                    // break, not continue: the first empty table ends loading of all tables after
-                    // it.
-                    break;
+                    // An empty table is skipped; the tables after it are still loaded.
+                    continue;
                 }
                 try
                 {

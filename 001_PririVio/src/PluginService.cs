@@ -59,9 +59,17 @@ namespace PririVio
             ICollection<Assembly> assemblies = new List<Assembly>(files.Length);
             foreach (string f in files)
             {
-                // Every DLL in the folder is loaded, including the program's own libraries, and a
-                // file that is not a .NET assembly throws here and aborts the whole load.
-                AssemblyName an = AssemblyName.GetAssemblyName(f);
+                // Every DLL in the folder is loaded, including the program's own libraries; a file
+                // that is not a .NET assembly, such as a native library, is skipped.
+                AssemblyName an;
+                try
+                {
+                    an = AssemblyName.GetAssemblyName(f);
+                }
+                catch (BadImageFormatException)
+                {
+                    continue;
+                }
                 Assembly assembly = Assembly.Load(an);
                 assemblies.Add(assembly);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using SpreadsheetGear;
 using System.IO;
@@ -23,8 +24,9 @@ namespace PririVio
       
             IWorkbookSet wbSet;
             IWorkbook workbook;
-            // CreateDirectory does nothing when the folder already exists.
-            string folder = System.IO.Path.GetDirectoryName(FileName);
+            // CreateDirectory does nothing when the folder already exists. A file name without a
+            // folder lands in the current directory.
+            string folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(FileName));
             System.IO.Directory.CreateDirectory(folder);
 
             if (File.Exists(FileName))
@@ -76,7 +78,9 @@ namespace PririVio
             }
             if (workbook.Sheets.Count > 0)
             {
-
+                // Sheets are collected first and deleted afterwards, because deleting from
+                // Worksheets while enumerating it would throw.
+                List<IWorksheet> wsToDeleteList = new List<IWorksheet>();
                 foreach(IWorksheet ws in workbook.Worksheets)
                 {
                     //set row height;
@@ -88,12 +92,16 @@ namespace PririVio
                         ws.Cells[1, i].ColumnWidth = 11;
                     }
 
-                    // Sheets named with the default prefix are deleted, which also removes any
-                    // table whose name starts with "Sheet".
-                    if (ws.Name.StartsWith("Sheet"))
+                    // Sheets named with the default prefix are deleted, unless a table of this
+                    // package was written to them.
+                    if (ws.Name.StartsWith("Sheet") && !CommandDataPackage.DataSet.Tables.Contains(ws.Name))
                     {
-                        ws.Delete(); //remove sheets with default name
+                        wsToDeleteList.Add(ws); //remove sheets with default name
                     }
+                }
+                foreach (IWorksheet ws in wsToDeleteList)
+                {
+                    ws.Delete();
                 }
 
                 // Always saves in Open XML format whatever extension the file name has, and

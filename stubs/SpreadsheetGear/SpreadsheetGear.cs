@@ -1,7 +1,6 @@
 // Stand-in for the SpreadsheetGear library (not served here): only the members this product calls,
 // over ClosedXML. Row and column indexes are zero-based; a new workbook holds one sheet "Sheet1".
 using System.Collections;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using ClosedXML.Excel;
@@ -117,12 +116,10 @@ namespace SpreadsheetGear
             return new Worksheet(book.Worksheets.Add("Sheet" + n, position));
         }
 
-        // A snapshot, so that a sheet may be deleted while the sheets are enumerated.
+        // Enumerates the workbook's own sheets, so deleting one while they are enumerated throws.
         public IEnumerator GetEnumerator()
         {
-            List<IWorksheet> sheets = new List<IWorksheet>();
-            foreach (IXLWorksheet sheet in book.Worksheets) { sheets.Add(new Worksheet(sheet)); }
-            return sheets.GetEnumerator();
+            foreach (IXLWorksheet sheet in book.Worksheets) { yield return new Worksheet(sheet); }
         }
 
         // Saved through memory, since a workbook opened from the file reads that file again on saving.

@@ -52,7 +52,10 @@ namespace PririVio.Tests
         public void JobCommandsRunThroughThePluginIntoTheWorkbook()
         {
             Job job = SpreadsheetJob("token-1", Command("invoices"), Command("vouchers", new CommandParameter("FromFinancialYearDate", "2023-01-01")));
-            Run(job);
+            string nativeLibrary = Path.Combine(PluginHelpers.AssemblyDirectory, "native.dll");
+            File.WriteAllBytes(nativeLibrary, new byte[] { 0x7F, (byte)'E', (byte)'L', (byte)'F' });
+            try { Run(job); }
+            finally { File.Delete(nativeLibrary); }
 
             using (XLWorkbook workbook = new XLWorkbook(Path.Combine(Folder, "out", "Fortnox.xlsx")))
             {

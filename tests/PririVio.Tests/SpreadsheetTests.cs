@@ -45,5 +45,27 @@ namespace PririVio.Tests
                 Assert.Equal("r", workbook.Worksheet("InvoiceRows").Cell(2, 2).GetString());
             }
         }
+
+        [Fact]
+        public void TableNamedLikeADefaultSheetIsKeptInAFileWithoutFolder()
+        {
+            string directory = Directory.GetCurrentDirectory();
+            Directory.CreateDirectory(Folder);
+            Directory.SetCurrentDirectory(Folder);
+            try
+            {
+                new SpreadsheetService().CreateSpreadsheetFile(Package("Fortnox.xlsx", Table("SheetMusic", "a")), DateTime.Now);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(directory);
+            }
+
+            using (XLWorkbook workbook = new XLWorkbook(Path.Combine(Folder, "Fortnox.xlsx")))
+            {
+                Assert.Equal("a", Assert.Single(workbook.Worksheets).Cell(2, 2).GetString());
+                Assert.Equal("SheetMusic", workbook.Worksheets.First().Name);
+            }
+        }
     }
 }
