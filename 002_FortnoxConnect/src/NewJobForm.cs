@@ -56,7 +56,7 @@ namespace FortnoxConnect
             }
 
             Job selectedAppJob = (Job)ApplicationJobsDropDown.SelectedItem;
-            string id = selectedAppJob.JobId;
+            string id = selectedAppJob?.JobId;
             Job thejob = new Job();
 
             // If several templates share the id, the last one wins. If none matches, a blank Job
@@ -160,7 +160,13 @@ namespace FortnoxConnect
 
             try
             {
-                content = (client.Execute(request)).Content;
+                // A request that fails before any reply is recorded on the response, not thrown.
+                var response = client.Execute(request);
+                if (response.ErrorException != null)
+                {
+                    throw response.ErrorException;
+                }
+                content = response.Content;
             }
             catch (Exception e)
             {

@@ -11,8 +11,8 @@ using Xunit;
 namespace PririVio.Tests
 {
     /// <summary>
-    /// NewJobForm's steps that show no message box: loading the templates, and trading a good API
-    /// code for a token at the address in the program's settings.
+    /// NewJobForm's steps: loading the templates, and trading a good API code for a token at the
+    /// address in the program's settings.
     /// </summary>
     public class NewJobFormTests : FortnoxApiStandIn
     {
@@ -41,6 +41,15 @@ namespace PririVio.Tests
                 JobCommand command = new JobCommand();
                 command.CommandParameters.Add(new CommandParameter("GetApiName", "financialyears"));
                 Assert.Equal(2, new Fortnox.FortnoxPlugin().ExecuteCommand(command, job, client).DataSet.Tables[0].Rows.Count);
+
+                // With the service down the form shows its message, closed here, and gives up.
+                Server.Dispose();
+                using (Timer closer = new Timer { Interval = 200 })
+                {
+                    closer.Tick += (sender, e) => { foreach (Form open in Application.OpenForms.Cast<Form>().ToList()) { open.Close(); } };
+                    closer.Start();
+                    Assert.Equal("Error", Call(form, "GetAccessToken", "good-code"));
+                }
             }
         }
     }
