@@ -81,7 +81,7 @@ namespace PririVio.Tests
             Job job = SpreadsheetJob("token-1");
             Fortnox.FortnoxPlugin plugin = new Fortnox.FortnoxPlugin();
 
-            DataTable list = plugin.ExecuteCommand(Command("customers", new CommandParameter("OnlyListFields", "true")), job, job.JobClients[0]).DataSet.Tables[0];
+            DataTable list = plugin.ExecuteCommand(Command("customers", new CommandParameter("OnlyListFields", "true"), new CommandParameter("GetFirstXRows", "")), job, job.JobClients[0]).DataSet.Tables[0];
             Assert.Equal(150, list.Rows.Count);
             Assert.Equal("@url", list.Columns[0].ColumnName);
             Assert.Equal("150", list.Rows[149]["CustomerNumber"]);
@@ -89,6 +89,19 @@ namespace PririVio.Tests
             DataTable details = plugin.ExecuteCommand(Command("customers", new CommandParameter("GetFirstXRows", "2")), job, job.JobClients[0]).DataSet.Tables[0];
             Assert.Equal("Customers", details.TableName);
             Assert.Equal(new[] { "Customer 1", "Customer 2" }, details.Rows.Cast<DataRow>().Select(r => r["Name"]).ToArray());
+        }
+
+        [Fact]
+        public void RecordWithoutRowsLeavesTheOtherRecordsRows()
+        {
+            JObject data = Data;
+            ((JObject)data["Resources"]["invoices"]["Records"][0]).Remove("InvoiceRows");
+            File.WriteAllText(DataFile, data.ToString());
+            Job job = SpreadsheetJob("token-1");
+
+            DataSet dataSet = new Fortnox.FortnoxPlugin().ExecuteCommand(Command("invoices"), job, job.JobClients[0]).DataSet;
+            Assert.Equal(2, dataSet.Tables["Invoices"].Rows.Count);
+            Assert.Equal(new[] { "A3" }, dataSet.Tables["InvoiceRows"].Rows.Cast<DataRow>().Select(r => r["ArticleNumber"]).ToArray());
         }
 
         [Fact]

@@ -99,7 +99,7 @@ namespace Fortnox
             }
             catch (Exception ex)
             {
-                throw new Exception("FortnoxPlugin GetAPINameList Cannot load Plugin Metadata. Can not read file or parse into a valid PluginMeta Data object. " + ex.InnerException);
+                throw new Exception("FortnoxPlugin GetAPINameList Cannot load Plugin Metadata. Can not read file or parse into a valid PluginMeta Data object. " + ex.Message + " " + ex.InnerException);
             }
 
             List<string> apiNameList = new List<string>();
@@ -152,9 +152,9 @@ namespace Fortnox
             }
 
 
-            if (getFirstXRows != null) // If GetFirstXRows is empty, then we want data, so we set a dummy number (999999999), else we parse it from string to int for future compare use
+            if (!string.IsNullOrEmpty(getFirstXRows)) // If GetFirstXRows is empty, then we want data, so we set a dummy number (999999999), else we parse it from string to int for future compare use
             {
-                // A non-null value that is not numeric throws here, before any metadata is loaded.
+                // A non-empty value that is not numeric throws here, before any metadata is loaded.
                 FirstXRows = Int32.Parse(getFirstXRows);
             }
 
@@ -169,7 +169,7 @@ namespace Fortnox
             }
             catch (Exception ex)
             {
-                throw new Exception("ExecuteCommand Cannot load Plugin Metadata. Can not read file or parse into a valid PluginMeta Data object.", ex.InnerException);
+                throw new Exception("ExecuteCommand Cannot load Plugin Metadata. Can not read file or parse into a valid PluginMeta Data object.", ex);
             }
 
             // The default is only a fallback. The assignment inside the try either overwrites it
@@ -443,8 +443,8 @@ namespace Fortnox
                     try
                     {
                         // A failed page request is only logged. The parse below then fails on the
-                        // empty string and that page is skipped, so the data can come back
-                        // incomplete without an error.
+                        // empty string and throws, so the command fails rather than returning
+                        // incomplete data.
                         jsonData2 = restClient1.Execute(request2).Content;
                     }
                     catch (Exception ex)
@@ -465,7 +465,7 @@ namespace Fortnox
                     catch (Exception ex)
                     {
                         LogService.WriteToDebugLog("FortnoxPlugin RequestData - Execute request-level2. Cannot parse and merge page data: " + APIMetaData.APIName + " " + jsonData2 + " " + ex.Message + " " + ex.InnerException);
-                        LogService.WriteToErrorLog(ex);
+                        throw new Exception("FortnoxPlugin RequestData APIName: " + APIMetaData.APIName + " page " + page.ToString() + " " + jsonData2 + " " + ex.Message);
                     }
 
                     // Stops after enough 100-row pages to cover GetFirstXRows. This assumes 100
@@ -535,11 +535,11 @@ namespace Fortnox
                             LogService.WriteToErrorLog(ex);
                         }
 
-                        // A single record without its singular object ends the loop, so all
-                        // remaining records are dropped, not just this one.
+                        // A record without its singular object is skipped; the remaining records are
+                        // still fetched.
                         if (properties == null)
                         {
-                            break;
+                            continue;
                         }
 
                         DataRow subRow = dataTableSub.NewRow();
@@ -619,6 +619,10 @@ namespace Fortnox
             {
                 // get Data Table from our Column that contains the sub table structure
                 String pureJson = row[SubTable.ArrayColumn].ToString();
+                if (pureJson == "")
+                {
+                    continue;
+                }
                 try
                 {
                     DataTable mergedSubRows = (DataTable)JsonConvert.DeserializeObject(pureJson, typeof(DataTable), settings);
@@ -667,13 +671,12 @@ namespace Fortnox
                     LogService.WriteToDebugLog("FortnoxPlugin RequestSubTableData adding row " + rowCounter.ToString() + " to subTable" + subTable.TableName + " . Total number of rows: " + subTable.Rows.Count.ToString());
                     logRecordCounter = 0;
                 }
-                // ToString never returns null, so the check that follows never ends the loop. A
-                // DBNull cell becomes an empty string instead.
+                // A DBNull cell becomes an empty string: that row has no sub rows and is skipped.
                 String pureJson = row[SubTable.ArrayColumn].ToString();
 
-                if (pureJson == null)
+                if (pureJson == "")
                 {
-                    break;
+                    continue;
                 }
 
                 //first copy the empty sub table (.clone does only create a copy of the structure)
