@@ -58,7 +58,7 @@ namespace PririVio
                         int ct = Convert.ToInt32(ConnectTimeout);
                         // Only values above 15 seconds are applied, so "10" keeps the default and
                         // "60" sets 60.
-                        if (ConnectTimeout!=null && ct > 15)
+                        if (ct > 15)
                         {
                             constructedConnectionString.ConnectTimeout = ct;
                         }

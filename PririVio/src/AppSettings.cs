@@ -40,7 +40,7 @@ namespace PririVio
             // Convert.ToBoolean accepts "True"/"False" in any case and turns null into false; any
             // other text throws.
             DebugMode = Convert.ToBoolean(appSettings.DebugMode);
-            RefreshInterval = Convert.ToInt32(appSettings.RefreshInterval);
+            RefreshInterval = appSettings.RefreshInterval;
             DevelopmentMode = Convert.ToBoolean(appSettings.DevelopmentMode);
 
             // Connections live in their own file, so they load and save apart from the general
@@ -102,7 +102,6 @@ namespace PririVio
             {
                 if (appConnection.DatabaseAlias == Alias)
                 {
-                    ConnectionStringSettings customConnSetting = new ConnectionStringSettings();
                     return appConnection.ConnectionString();
                 }
             }

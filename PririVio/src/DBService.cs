@@ -112,16 +112,13 @@ namespace PririVio
         private void LoadDataTableToDB(string ConnectionString, string DatabaseSchema, DataTable DataTable, LoadMethod LoadMethod, string PluginName, string ClientId, DateTime LoadDateTime)
         {
             String DestinationSchema = DatabaseSchema;
-            String sConnectionString = ConnectionString;
 
             string TargetTableName = DataTable.TableName;
-            String SchemaName = DatabaseSchema;
             DataTable dSource = DataTable;
-            dSource.TableName = TargetTableName;
             
             List<string> JoinFields = new List<string>();
 
-            SqlConnection SQLCon = new SqlConnection(sConnectionString);
+            SqlConnection SQLCon = new SqlConnection(ConnectionString);
             try
             {
                 SQLCon.Open();
@@ -140,7 +137,7 @@ namespace PririVio
                 SqlCommand.Parameters.Add(new SqlParameter("@Routine", "GetTableMetaData"));
                 SqlCommand.Parameters.Add(new SqlParameter("@TableName", TargetTableName));
                 // This runs the procedure once before the adapter fills it, so it executes twice.
-                int i = SqlCommand.ExecuteNonQuery();
+                SqlCommand.ExecuteNonQuery();
                 SqlDataAdapter da = new SqlDataAdapter(SqlCommand);
                 da.Fill(MetaDataSet);
 
@@ -324,7 +321,7 @@ namespace PririVio
             SqlCommand.Parameters.Add(new SqlParameter("@Routine", "CreateTable"));
             SqlCommand.Parameters.Add(new SqlParameter("@SchemaName", SchemaName));
             SqlCommand.Parameters.Add(new SqlParameter("@TableName", TableName));
-            int i = SqlCommand.ExecuteNonQuery();
+            SqlCommand.ExecuteNonQuery();
         }
 
         private void CreateTableBasedOnAPI(SqlConnection SQLCon, string SchemaName, string TableName, DataColumnCollection DataColumns)
@@ -360,7 +357,7 @@ namespace PririVio
             SqlCommand.Parameters.Add(new SqlParameter("@TempTableName", TempTableName));
             SqlCommand.Parameters.Add(new SqlParameter("@SchemaName", SchemaName));
             SqlCommand.Parameters.Add(new SqlParameter("@TableName", TableName));
-            int i = SqlCommand.ExecuteNonQuery();
+            SqlCommand.ExecuteNonQuery();
         }
 
         private void UpdateTableStructure(SqlConnection SQLCon, string SchemaName, string TableName, string PluginName)
@@ -371,7 +368,7 @@ namespace PririVio
             SqlCommand.Parameters.Add(new SqlParameter("@Routine", "UpdateTableStructure"));
             SqlCommand.Parameters.Add(new SqlParameter("@SchemaName", SchemaName));
             SqlCommand.Parameters.Add(new SqlParameter("@TableName", TableName));
-            int i = SqlCommand.ExecuteNonQuery();
+            SqlCommand.ExecuteNonQuery();
         }
 
         private void FillTable(SqlConnection SQLCon, string SchemaName, string TableName, System.Data.DataTable DataTable)

@@ -30,7 +30,7 @@ namespace PririVio
             // TickCount wraps around, but the int subtraction still gives the right interval when
             // the difference fits in an int.
             int delta = ticks - _lastRequestTime;
-            int sleep = Convert.ToInt32(timeFrame) - delta;
+            int sleep = timeFrame - delta;
             // _lastRequestTime is 0 before the first call, so the first request never waits.
             if (sleep > 0 && _lastRequestTime != 0)
             {
@@ -49,7 +49,7 @@ namespace PririVio
                 LogService.WriteToDebugLog("Helpers IRestResponse Execute Error Cannot access API du to network problem, no internet, invalid login/authentication, or error from API end-point");
                 LogService.WriteToEventLog("Error: Cannot access API du to network problem, no internet, invalid login/authentication, or error from API end-point. " 
                                                 + "Status description:"+response.StatusDescription + " API/resource: " + response.Request.Resource.ToString()
-                                                + " Error: " + response.ErrorMessage.ToString()+ " Content: " + response.Content);
+                                                + " Error: " + response.ErrorMessage + " Content: " + response.Content);
             }
             return response;
         }

@@ -20,7 +20,7 @@ namespace PririVio
         private Dictionary<string, List<string>> loadedAPIs; //holds a list of all the API names for each plugin <PluginName, List<APINames>>
         private JobHelper jobHelper = new JobHelper(); //help deal with working out parameter values.
         private DBService dbService = new DBService();
-        private SpreadsheetService SPService = new SpreadsheetService();
+        private SpreadsheetService spreadsheetService = new SpreadsheetService();
 
 
 
@@ -162,7 +162,7 @@ namespace PririVio
         /// </summary>
         public List<string> GetAPINames(string PluginName)
         {
-            List<string> ReturnList = new List<string>();
+            List<string> ReturnList;
             if (loadedAPIs.TryGetValue(PluginName, out ReturnList))
             {
                 return ReturnList;
@@ -288,7 +288,7 @@ namespace PririVio
 
                     if (JobCommand.TargetType == TargetType.Spreadsheet)
                     {
-                        try { SPService.CreateSpreadsheetFile(commandDataPackage, LoadStarted); }
+                        try { spreadsheetService.CreateSpreadsheetFile(commandDataPackage, LoadStarted); }
                         catch (Exception ex)
                         { LogService.WriteToErrorLog(new Exception(ex.Message + " " + ex.InnerException + " " + JobClient.ClientId + " " + Job.JobId + " " + Job.JobName + " " + JobCommand.PluginName + " " + JobCommand.CommandName +  Job.DatabaseAlias + " Stacktrace: " + ex.StackTrace, ex)); }
                     }

@@ -40,7 +40,6 @@ namespace PririVio
             }
 
           
-            int tableCount = 0;
             IWorksheet currSheet;
             foreach (DataTable dt in CommandDataPackage.DataSet.Tables)
             {
@@ -73,7 +72,6 @@ namespace PririVio
                 // AllText stores every value as text, so numbers and dates are not typed in the
                 // sheet.
                 cells.CopyFromDataTable(dt, SpreadsheetGear.Data.SetDataFlags.AllText);
-                tableCount += 1;
 
             }
             if (workbook.Sheets.Count > 0)
