@@ -209,10 +209,10 @@ namespace Fortnox
                 if (apiMetaData.APIName == "vouchers")
                 {
                     // Get financialyears and then all combinations of all vouchers for that year and then merge that together   
-                    APIMetaData apiMetaDataStep2 = pluginMetaData.GetAPIMetaData("financialyears");
+                    APIMetaData financialYearsMetaData = pluginMetaData.GetAPIMetaData("financialyears");
                     // The financial years list is fetched without a lastmodified filter.
                     // FirstXRows applies to it as well.
-                    DataTable dataTableFinancialyears = RequestData(apiMetaDataStep2, "", FirstXRows, null, onlyListFields);
+                    DataTable dataTableFinancialyears = RequestData(financialYearsMetaData, "", FirstXRows, null, onlyListFields);
 
                     DataView dataView = dataTableFinancialyears.DefaultView;
                     // Sorting by Id makes the year loop, and therefore the merged row order,
@@ -354,13 +354,13 @@ namespace Fortnox
 
             // One throttled client is shared by the list, page and detail requests, so all of them
             // count against the same 120 limit.
-            var restClient1 = new ThrottledRestClient(120);
-            restClient1.BaseUrl = new System.Uri(baseApiUrl);
+            var restClient = new ThrottledRestClient(120);
+            restClient.BaseUrl = new System.Uri(baseApiUrl);
 
             string pluralObjectName = APIMetaData.APIName + "/";
             // Both headers are sent on every request. The filters repeat on each page request,
             // because they are not carried over from this one.
-            RestRequest request1 = new RestRequest("" + APIMetaData.APIName + "/", Method.GET);
+            RestRequest request1 = new RestRequest(pluralObjectName, Method.GET);
             if (GetFinancialYearId != null) { request1.AddParameter("financialyear", GetFinancialYearId); } // Set Parameter Financial Year if apimetadata set it
             if (LastModified != null && LastModified != "") { request1.AddParameter("lastmodified", LastModified); }  // Set Parameter LastModified if apimetadata set it
             request1.AddHeader("Access-Token", accessToken);
@@ -372,7 +372,7 @@ namespace Fortnox
             LogService.WriteToDebugLog("FortnoxPlugin RequestData request-level1 webapi request starting: " + APIMetaData.APIName);
             try
             {
-                jSonData = restClient1.Execute(request1).Content;
+                jSonData = restClient.Execute(request1).Content;
             }
             catch (Exception ex)
             {
@@ -382,8 +382,8 @@ namespace Fortnox
 
 
             // Request 1 : Reuqest single page to see if error is returned or how many pages that exists
-            var obj2 = JObject.Parse(jSonData);
-            JToken errorToken = obj2.SelectToken("ErrorInformation");
+            var firstPage = JObject.Parse(jSonData);
+            JToken errorToken = firstPage.SelectToken("ErrorInformation");
             if (errorToken != null)
             {
                 string errorMessage = "";
@@ -400,15 +400,13 @@ namespace Fortnox
 
 
             // Here we have to check wether we can get metainformation or not. 
-            var obj3 = JObject.Parse(jSonData);
-            JToken metaInformationToken = obj3.SelectToken("MetaInformation");
+            JToken metaInformationToken = firstPage.SelectToken("MetaInformation");
             // Main lookup is MetaInformation TotalPages, if faild we look if one can convert a simple json array of objects and exit the code
             if (metaInformationToken == null && APIMetaData.UsePaging == false)
             {
-                var obj4 = JObject.Parse(jSonData);
                 // A NameTypePlural that is absent from the response yields null, which makes
                 // ToString throw.
-                JToken arrayToken = obj4.SelectToken(APIMetaData.NameTypePlural);
+                JToken arrayToken = firstPage.SelectToken(APIMetaData.NameTypePlural);
                 DataTable mergedMainTable = JsonConvert.DeserializeObject<DataTable>(arrayToken.ToString(), settings);// populates the dataset
                 mergedMainTable.TableName = APIMetaData.MainTableName;
                 LogService.WriteToDebugLog("FortnoxPlugin RequestData - Simple API retrived data ok. Api: " + APIMetaData.APIName);
@@ -418,7 +416,7 @@ namespace Fortnox
             }
             else // main lookup
             {
-                int totalPages = (int)obj3.SelectToken("MetaInformation.@TotalPages");
+                int totalPages = (int)firstPage.SelectToken("MetaInformation.@TotalPages");
                 // Integer division happens before Ceiling, so the result is a page count rounded
                 // up. For example, 250 rows gives (250+99)/100 = 3 pages. The default cap gives
                 // 10000000 pages, which is never reached.
@@ -445,7 +443,7 @@ namespace Fortnox
                         // A failed page request is only logged. The parse below then fails on the
                         // empty string and throws, so the command fails rather than returning
                         // incomplete data.
-                        jsonData2 = restClient1.Execute(request2).Content;
+                        jsonData2 = restClient.Execute(request2).Content;
                     }
                     catch (Exception ex)
                     {
@@ -470,7 +468,7 @@ namespace Fortnox
 
                     // Stops after enough 100-row pages to cover GetFirstXRows. This assumes 100
                     // records per page.
-                    if (page == totalPagesDecimal) // If we pass the count of records equal to GetFirstXRows, then we brake and force stiop of the loop, //CALLID: 248994 2019-10-01
+                    if (page == totalPagesDecimal) // If we pass the count of records equal to GetFirstXRows, then we brake and force stiop of the loop
                     {
                         break;
                     }
@@ -512,7 +510,7 @@ namespace Fortnox
                         string jsonData3 = "";
                         try
                         {
-                            jsonData3 = restClient1.Execute(request3).Content;
+                            jsonData3 = restClient.Execute(request3).Content;
                         }
                         catch (Exception ex)
                         {
@@ -575,7 +573,7 @@ namespace Fortnox
 
                         dataTableSub.Rows.Add(subRow);
 
-                        // stop the loop if we have passed the count of records equal to GetFirstXRows //CALLID: 248994 2019-10-01
+                        // stop the loop if we have passed the count of records equal to GetFirstXRows
 
                         if (getFirstXRowsCounter == GetFirstXRows)
                         {
