@@ -145,13 +145,12 @@ namespace FortnoxConnect
         /// </summary>
         private string GetAccessToken(string APIKEY)
         {
-            var key_to_use = APIKEY;
             var client = new RestClient();
             client.BaseUrl = new System.Uri(Properties.Settings.Default.FortnoxApiUrl);
 
             var request = new RestRequest("accounts/", Method.GET);
 
-            request.AddHeader("Authorization-Code", key_to_use);
+            request.AddHeader("Authorization-Code", APIKEY);
             request.AddHeader("client-secret", "<CLIENT_SECRET>");
             request.AddHeader("content-type", "application/json");
             request.AddHeader("Accept", "application/json");
